@@ -1,0 +1,10 @@
+using UnityEngine;
+
+namespace Riptide.Demos.Steam.PlayerHosted
+{
+    public interface IServerTriggerAction
+    {
+        void OnServerTriggerEnter(Collider other, NetworkSpawnLink link);
+        void OnServerTriggerExit(Collider other, NetworkSpawnLink link);
+    }
+}

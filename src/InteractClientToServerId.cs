@@ -1,0 +1,8 @@
+namespace Riptide.Demos.Steam.PlayerHosted
+{
+    public enum InteractClientToServerId : ushort
+    {
+        // Client -> Server
+        TryInteract = 2100,
+    }
+}

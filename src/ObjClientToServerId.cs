@@ -1,0 +1,8 @@
+namespace Riptide.Demos.Steam.PlayerHosted
+{
+    public enum ObjClientToServerId : ushort
+    {
+        // client -> server
+        RequestSpawnSnapshot = 1500,
+    }
+}
