@@ -24,7 +24,7 @@ namespace Riptide.Demos.Steam.PlayerHosted
             Instance = this;
         }
 
-        [MessageHandler((ushort)ObjectMessageId.Spawn)]
+        [MessageHandler((ushort)ObjServerToClientId.SpawnObject)]
         private static void OnSpawn(Message m)
         {
             // Fields are read in the order net id, prefab id, position, rotation, which must match
@@ -51,7 +51,7 @@ namespace Riptide.Demos.Steam.PlayerHosted
             }
         }
 
-        [MessageHandler((ushort)ObjectMessageId.Despawn)]
+        [MessageHandler((ushort)ObjServerToClientId.DespawnObject)]
         private static void OnDespawn(Message m)
         {
             uint netId = m.GetUInt();
@@ -64,7 +64,7 @@ namespace Riptide.Demos.Steam.PlayerHosted
             }
         }
 
-        [MessageHandler((ushort)ObjectMessageId.SnapshotDone)]
+        [MessageHandler((ushort)ObjServerToClientId.SnapshotDone)]
         private static void OnSnapshotDone(Message m)
         {
         }

@@ -155,7 +155,7 @@ namespace Riptide.Demos.Steam.PlayerHosted
             SendSnapshot(e.Client.Id);
         }
 
-        [MessageHandler((ushort)ObjClientInServerId.RequestSnapshot)]
+        [MessageHandler((ushort)ObjClientToServerId.RequestSpawnSnapshot)]
         private static void OnRequestSnapshot(ushort fromClientId, Message e)
         {
             if (Instance != null)
