@@ -316,11 +316,11 @@ namespace Riptide
         {
             if (!handlers.TryGetValue(id, out var method))
             {
-                Debug.LogWarning($"[Riptide] No handler for message {id}");
+                Debug.LogWarning($"[Handlers] No handler for message {id}");
                 return;
             }
             try { method.Invoke(null, args); }
-            catch (TargetInvocationException e) { Debug.LogError(e.InnerException); }
+            catch (TargetInvocationException e) { Debug.LogError($"[Handlers] {e.InnerException}"); }
         }
     }
 }
