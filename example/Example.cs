@@ -144,7 +144,7 @@ namespace Riptide.Demos.Steam.PlayerHosted
             })
                 registry.entries.Add(new NetworkSpawnRegistry.Entry { prefabId = (ushort)id, prefabClient = client, prefabServer = server });
 
-            var network = Make("NetworkManager", null, default, typeof(NetworkManager)).GetComponent<NetworkManager>();
+            var network = Make("NetworkManager", null, default, typeof(NetworkManager), typeof(ServerInteractSystem)).GetComponent<NetworkManager>();
             network.port = port;
             network.username = username;
             network.serverPlayerPrefab = serverPlayer;

@@ -12,7 +12,7 @@ namespace Riptide.Demos.Steam.PlayerHosted
     /// Server-side interaction dispatcher.
     /// Interactables register/unregister here; clients request interactions and the server executes.
     /// </summary>
-    public static partial class ServerInteractSystem
+    public partial class ServerInteractSystem
     {
         // netId -> interactable
         private static readonly Dictionary<uint, InteractableServerBase> map = new();
