@@ -3,7 +3,6 @@ using System.Linq;
 using Riptide;
 using TMPro;
 using UnityEngine;
-using Riptide.Demos.Steam.PlayerHosted; // <-- for ClientPlayer
 
 namespace Riptide.Demos.Steam.PlayerHosted
 {

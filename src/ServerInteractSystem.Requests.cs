@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using Riptide;
-using Riptide.Demos.Steam.PlayerHosted; // ServerPlayer
 
 namespace Riptide.Demos.Steam.PlayerHosted
 {
