@@ -14,8 +14,8 @@ namespace Riptide.Demos.Steam.PlayerHosted
     [DisallowMultipleComponent]
     public class RaycastInteractor : MonoBehaviour
     {
-        [HeaderAttribute("Ray / Cast Settings")]
-        [TooltipAttribute("Usually your Camera transform.")]
+        [Header("Ray / Cast Settings")]
+        [Tooltip("Usually your Camera transform.")]
         public Transform rayOrigin;
         public float maxDistance = 4f;
         public LayerMask interactableMask = ~0;
@@ -23,22 +23,22 @@ namespace Riptide.Demos.Steam.PlayerHosted
         public float sphereRadius = 0.15f;
         public bool includeTriggers = false;
 
-        [HeaderAttribute("Interaction Input")]
-        [TooltipAttribute("Send TryInteract to server when input is pressed.")]
+        [Header("Interaction Input")]
+        [Tooltip("Send TryInteract to server when input is pressed.")]
         public bool sendInteractToServer = true;
-        [TooltipAttribute("Use this key for interact (e.g., 'E').")]
+        [Tooltip("Use this key for interact (e.g., 'E').")]
         public bool useKey = true;
         public KeyCode key = KeyCode.E;
-        [TooltipAttribute("Also allow mouse button to interact.")]
+        [Tooltip("Also allow mouse button to interact.")]
         public bool useMouseButton = false;
         [Range(0, 2)] public int mouseButton = 0;
-        [TooltipAttribute("Cooldown between interaction sends (seconds).")]
+        [Tooltip("Cooldown between interaction sends (seconds).")]
         public float interactCooldown = 0.15f;
 
         [Header("UI / Events")]
         public InteractableEvent onHoverEnter;
         public InteractableEvent onHoverExit;
-        [TooltipAttribute("Invoke when we locally attempted an interaction (input pressed).")]
+        [Tooltip("Invoke when we locally attempted an interaction (input pressed).")]
         public InteractableEvent onInteractLocal;
 
         [Header("Debug")]
