@@ -27,11 +27,11 @@ namespace Riptide.Demos.Steam.PlayerHosted
 
         private void Update()
         {
-            var direction = new Vector3(0f, 0f, 0f);
+            var direction = Vector3.zero;
             if (_inputs[0]) direction += Vector3.forward;
-            if (_inputs[1]) direction -= new Vector3(1f, 0f, 0f);
+            if (_inputs[1]) direction -= Vector3.right;
             if (_inputs[2]) direction -= Vector3.forward;
-            if (_inputs[3]) direction += new Vector3(1f, 0f, 0f);
+            if (_inputs[3]) direction += Vector3.right;
             if (direction.magnitude == 0f)
                 return;
 
